@@ -48,7 +48,7 @@ class Program
 			builder.Json = jsonText;
 			
             // Setup JSON data source
-			var jsonConnection = new FastReport.Data.JsonConnection.JsonDataSourceConnection();
+			FastReport.Data.JsonConnection.JsonDataSourceConnection jsonConnection = null;
 
             using var report = new FastReport.Report();
 			report.Load(templatePath);
@@ -63,9 +63,6 @@ class Program
                     break;
                 }
             }
-            // Never true: jsonConnection starts as a new instance, so when the template has no
-            // JSON connection the unattached fresh one is filled and used instead of this
-            // exception being thrown.
             if (jsonConnection == null)
             {
                 throw new Exception("No JSON data connection found in report.");

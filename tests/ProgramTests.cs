@@ -43,5 +43,7 @@ public class ProgramTests
     {
         Assert.Equal(1, Run("--template=examples/invoice.frx", "--output=invoice.pdf"));
         Assert.Equal(2, Run("--template=examples/invoice.frx", "--data=missing.json", "--output=invoice.pdf"));
+        File.WriteAllText("empty.frx", "<Report/>");
+        Assert.Equal(2, Run("--template=empty.frx", "--data=examples/invoice.json", "--output=invoice.pdf"));
     }
 }
